@@ -1,0 +1,7 @@
+public interface IInteractInfo
+{
+    string GetTitleText();
+    string GetTextLeft();
+    string GetTextRight();
+    int GetTextLines();
+}

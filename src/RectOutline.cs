@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RectOutline : MonoBehaviour
+{
+    public float thickness;
+}

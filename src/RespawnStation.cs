@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RespawnStation : MonoBehaviour, IInteractable
+{
+    public void Interact(PlayerInteract playerInteract)
+    {
+        playerInteract.respawnStation = this;
+    }
+}
