@@ -198,6 +198,12 @@ public class MenuController : MonoBehaviour
 
                 print("REBOUND KEY TO " + path);
             })
+            .OnCancel(operation =>
+            {
+                callback.Invoke(null);
+                operation.Dispose();
+                inputManager.Enable();
+            })
             .Start();
 
     }

@@ -94,6 +94,7 @@ namespace UnityEngine.InputSystem
             private readonly List<string> excluded = new();
             private string cancelPath;
             private Action<RebindingOperation> onComplete;
+            private Action<RebindingOperation> onCancel;
 
             public bool canceled { get; private set; }
             public InputControl selectedControl { get; private set; }
@@ -119,6 +120,12 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
+            public RebindingOperation OnCancel(Action<RebindingOperation> callback)
+            {
+                onCancel = callback;
+                return this;
+            }
+
             public RebindingOperation Start()
             {
                 InputSystem.rebinding = this;
@@ -140,12 +147,14 @@ namespace UnityEngine.InputSystem
                 {
                     return;
                 }
-                selectedControl = control;
-                if (!canceled)
-                {
-                    action.controls = new[] { control };
-                }
                 InputSystem.rebinding = null;
+                if (canceled)
+                {
+                    onCancel?.Invoke(this);
+                    return;
+                }
+                selectedControl = control;
+                action.controls = new[] { control };
                 onComplete?.Invoke(this);
             }
         }
