@@ -349,7 +349,7 @@ public class PlayerInteract : NetworkBehaviour
         {
             if (hitTransform.TryGetComponent<IInspectable>(out IInspectable newInspectable))
             {
-                currentInspectable = (IInspectable)newInspectable;
+                currentInspectable = newInspectable;
                 onInspect?.Invoke();
 
                 currentInspectable.BeginInteract(this);
@@ -453,22 +453,22 @@ public class PlayerInteract : NetworkBehaviour
             }
         }
 
-        IInteractInfo newInteractable = null;
+        IInteractInfo newInteractInfo = null;
 
-        if (hitTransform && currentCollectable == null && currentInspectable == null && hitTransform.TryGetComponent<IInteractInfo>(out newInteractable) && (IInteractInfo)newInteractable != currentInteractInfo)
+        if (hitTransform && currentCollectable == null && currentInspectable == null && hitTransform.TryGetComponent<IInteractInfo>(out newInteractInfo) && newInteractInfo != currentInteractInfo)
         {
             interactInfoActive = true;
             interactionTitleBKG.gameObject.SetActive(true);
             interactionDetailBKG.gameObject.SetActive(true);
 
-            currentInteractInfo = (IInteractInfo)newInteractable;
+            currentInteractInfo = newInteractInfo;
             interactionTitleText.text = currentInteractInfo.GetTitleText();
             interactionTextLeft.text = currentInteractInfo.GetTextLeft();
             interactionTextRight.text = currentInteractInfo.GetTextRight();
 
             interactInfoHeight = 90 + ((currentInteractInfo.GetTextLines() - 1) * 65);
         }
-        else if (currentCollectable == null && newInteractable != null)
+        else if (currentCollectable == null && newInteractInfo != null)
         {
             interactionTitleOutline.sizeDelta = Vector2.Lerp(interactionTitleOutline.sizeDelta, new Vector2(interactTitleWidth, 90), interactInfoSpeed * Time.deltaTime);
             interactionTitleBKG.sizeDelta = interactionTitleOutline.sizeDelta;
@@ -478,7 +478,7 @@ public class PlayerInteract : NetworkBehaviour
             interactionDetailBKG.sizeDelta = interactionDetailOutline.sizeDelta;
             interactionInfoDetailOutline.thickness = interactionInfoTitleOutline.thickness;
         }
-        else if ((currentCollectable == null) && interactInfoActive && newInteractable == null)
+        else if ((currentCollectable == null) && interactInfoActive && newInteractInfo == null)
         {
             currentInteractInfo = null;
             interactionTitleOutline.sizeDelta = new Vector2(Mathf.Lerp(interactionTitleOutline.rect.width, -1, interactInfoSpeed * Time.deltaTime), interactionTitleOutline.rect.height);
