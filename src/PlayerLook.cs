@@ -210,7 +210,7 @@ public class PlayerLook : NetworkBehaviour
         float distance = Vector3.Distance(playerTransform.localPosition, focusPosition);
         if (distance > 0.01f)
         {
-            followInterpolateAmount = Mathf.Pow(1 - focusCentering, Time.unscaledDeltaTime); ;
+            followInterpolateAmount = Mathf.Pow(1 - focusCentering, Time.unscaledDeltaTime);
         }
 
         if (RotationLockRequests > 0 || distance > followDistance)
@@ -258,8 +258,7 @@ public class PlayerLook : NetworkBehaviour
                 time = 1;
             }
 
-            float value = returnToFollowCurve.Evaluate(time);
-            followInterpolation = value;
+            followInterpolation = returnToFollowCurve.Evaluate(time);
 
             yield return null;
         }
